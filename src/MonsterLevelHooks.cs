@@ -75,7 +75,7 @@ namespace UncapMonsterLevel {
       ambientLevelCap = MAX_LEVEL;
       self.ambientLevelFloor = 0;
       orig(self);
-      var level = self.ambientLevel;
+      double level = self.ambientLevel;
       // Past the int limit, the level follows the difficulty coefficient instead.
       if (level >= MAX_LEVEL) level = Math.Max(level, self.difficultyCoefficient / DIFFICULTY_PER_LEVEL);
       // Past the vanilla cap the level grows at the configured speed.
