@@ -156,7 +156,7 @@ namespace RoR2 {
 
   // Nothing blocks sight in the stand-in, so filterByLoS changes nothing.
   public class BullseyeSearch {
-    public enum SortMode { None, Distance, Angle }
+    public enum SortMode { None, Angle }
 
     public SortMode sortMode;
     public bool filterByLoS;
