@@ -57,9 +57,10 @@ namespace UncapMonsterLevel {
       var stuck = bossDirector ? bossDirector.monsterCredit : 0.0f;
       orig(self);
       if (!bossDirector || !Run.instance || !NetworkServer.active) return;
-      // 600 × √coefficient passes int.MaxValue only once the coefficient exceeds about 1.28e13.
+      // 600 × √coefficient times the stacks passes int.MaxValue once the coefficient exceeds about
+      // 1.28e13, or 3.2e12 with one stack.
       double top = BOSS_CREDIT * Math.Sqrt(Run.instance.compensatedDifficultyCoefficient);
-      if (top <= int.MaxValue) return;
+      if (top * (1 + teleporter.shrineBonusStacks + teleporter.hexBonusStacks) <= int.MaxValue) return;
       // Each stack adds one multiple: 2 shrine stacks and 1 hex stack multiply by 4.
       var scaled = Math.Max(bossDirector.overrideCost, top) * (1 + teleporter.shrineBonusStacks + teleporter.hexBonusStacks);
       bossDirector.monsterCredit = (float) (stuck + scaled);

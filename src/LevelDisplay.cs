@@ -72,7 +72,7 @@ namespace UncapMonsterLevel {
       if (group >= SUFFIXES.Length) return FormatScientific(number, digits);
       var remainder = exponent % 3;
       var value = mantissa * Math.Pow(10, remainder);
-      return value.ToString("F" + (digits - 1 - remainder), CultureInfo.InvariantCulture) + SUFFIXES[group];
+      return value.ToString("F" + Math.Max(0, digits - 1 - remainder), CultureInfo.InvariantCulture) + SUFFIXES[group];
     }
 
     // Mantissa in [1, 10) with the exponent of scientific notation; a mantissa that rounds up to

@@ -224,8 +224,8 @@ namespace RoR2 {
     public class ChargingState : EntityStates.EntityState {
       public override void OnEnter() => On.RoR2.TeleporterInteraction.ChargingState.Call(this, state => {
         var teleporter = state.GetComponent<TeleporterInteraction>();
-        // Only the base credit is cast to int; the bonus stacks multiply it in float.
-        teleporter.bossDirector.monsterCredit += (float) GameMath.ToInt(600.0 * Math.Sqrt(Run.instance.compensatedDifficultyCoefficient)) * (1 + teleporter.shrineBonusStacks + teleporter.hexBonusStacks);
+        // The credit with the bonus stacks is cast to int.
+        teleporter.bossDirector.monsterCredit += GameMath.ToInt(600.0 * Math.Sqrt(Run.instance.compensatedDifficultyCoefficient) * (1 + teleporter.shrineBonusStacks + teleporter.hexBonusStacks));
       });
     }
   }

@@ -89,8 +89,10 @@ namespace UncapMonsterLevel.Tests {
       Assert.Equal(1000f + 4f * 600f * (float) Math.Sqrt(1e14f), Charge(1e14f, 1000f), 1e5f);
       Assert.True(companion.monsterCredit >= boss.monsterCredit);
       Assert.Equal(1000f + 4f * 600f * 100f, Charge(1e4f, 1000f));
+      // Only the stacked credit passes int range here.
+      Assert.Equal(1000f + 4f * 600f * 1e6f, Charge(1e12f, 1000f), 1e5f);
       NetworkServer.active = false;
-      Assert.Equal(1000f + 4f * int.MinValue, Charge(1e14f, 1000f));
+      Assert.Equal(1000f + int.MinValue, Charge(1e14f, 1000f));
     }
 
     [Fact]
