@@ -88,7 +88,7 @@ namespace RoR2 {
     public static event Action<CharacterBody> onBodyDestroyGlobal;
     public BodyFlags bodyFlags;
     public float level = 1f;
-    public float baseMaxHealth, baseRegen, baseMaxShield, baseDamage, baseArmor;
+    public float baseMaxHealth, baseDamage;
     public float levelMaxHealth, levelRegen, levelMaxShield, levelMoveSpeed, levelJumpPower, levelDamage, levelAttackSpeed, levelCrit, levelArmor;
     public float maxHealth, maxShield, damage, armor, regen;
     public TeamComponent teamComponent;
@@ -120,10 +120,10 @@ namespace RoR2 {
       var levels = body.level - 1f;
       var oldMaxHealth = body.maxHealth;
       body.maxHealth = body.baseMaxHealth + body.levelMaxHealth * levels;
-      body.maxShield = body.baseMaxShield + body.levelMaxShield * levels;
+      body.maxShield = body.levelMaxShield * levels;
       body.damage = body.baseDamage + body.levelDamage * levels;
-      body.armor = body.baseArmor + body.levelArmor * levels;
-      body.regen = body.baseRegen + body.levelRegen * levels;
+      body.armor = body.levelArmor * levels;
+      body.regen = body.levelRegen * levels;
       body.healthComponent.health += body.maxHealth - oldMaxHealth;
       body.healthComponent.shield = body.maxShield;
       if (body.level != oldLevel) body.OnCalculatedLevelChanged(oldLevel, body.level);
