@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using RoR2;
-using static RoR2.Run;
 
 namespace UncapMonsterLevel {
   // Past the game's int level limit, the per-level stat growth of bodies that use the monster
   // level is scaled by how far the level has gone; the original values are kept to restore them.
   internal static class MonsterStatHooks {
     static readonly Dictionary<CharacterBody, LevelStats> originals = new();
-
-    const double STUCK_LEVEL = 2147483648.0;
 
     public static void Init() {
       On.RoR2.CharacterBody.RecalculateStats += RecalculateStats;
