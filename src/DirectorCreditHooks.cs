@@ -18,19 +18,18 @@ namespace UncapMonsterLevel {
     // Money wave update that keeps the award in float.
     static float Update(On.RoR2.CombatDirector.DirectorMoneyWave.orig_Update orig, CombatDirector.DirectorMoneyWave self, float deltaTime, float difficultyCoefficient) {
       self.timer += deltaTime;
-      float num = 0.0f;
       if (self.timer > self.interval) {
         // Player multiplier is 0.5 plus 0.5 per participant: 1 player gives 1.0, 4 players give
         // 2.5.
-        var num2 = 0.5f + Run.instance.participatingPlayerCount * 0.5f;
+        var playerMultiplier = 0.5f + Run.instance.participatingPlayerCount * 0.5f;
         self.timer -= self.interval;
-        self.accumulatedAward += self.interval * self.multiplier * (1f + 0.4f * difficultyCoefficient) * num2;
+        self.accumulatedAward += self.interval * self.multiplier * (1f + 0.4f * difficultyCoefficient) * playerMultiplier;
       }
       // Only whole credit is paid, on every call; the fraction waits for later calls. An award of
       // 3.7 pays 3 and keeps 0.7.
-      num = Mathf.Floor(self.accumulatedAward);
-      self.accumulatedAward -= num;
-      return num;
+      var paid = Mathf.Floor(self.accumulatedAward);
+      self.accumulatedAward -= paid;
+      return paid;
     }
 
     // A scene's monster credit that went negative is recomputed from the stage's credits times the
@@ -54,7 +53,7 @@ namespace UncapMonsterLevel {
       var teleporter = self.GetComponent<TeleporterInteraction>();
       var bossDirector = teleporter ? teleporter.bossDirector : null;
       // Read before orig runs so it can be added back below.
-      var stuck = bossDirector ? bossDirector.monsterCredit : 0.0f;
+      var creditBefore = bossDirector ? bossDirector.monsterCredit : 0.0f;
       orig(self);
       if (!bossDirector || !Run.instance || !NetworkServer.active) return;
       // 600 × √coefficient times the stacks passes int.MaxValue once the coefficient exceeds about
@@ -63,7 +62,7 @@ namespace UncapMonsterLevel {
       if (top * (1 + teleporter.shrineBonusStacks + teleporter.hexBonusStacks) <= int.MaxValue) return;
       // Each stack adds one multiple: 2 shrine stacks and 1 hex stack multiply by 4.
       var scaled = Math.Max(bossDirector.overrideCost, top) * (1 + teleporter.shrineBonusStacks + teleporter.hexBonusStacks);
-      bossDirector.monsterCredit = (float) (stuck + scaled);
+      bossDirector.monsterCredit = (float) (creditBefore + scaled);
       // The companion boss director gets at least as much.
       var companion = teleporter.companionBoss;
       if (companion && companion.HasOverrideBoss()) {
