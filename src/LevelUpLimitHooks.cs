@@ -21,7 +21,7 @@ namespace UncapMonsterLevel {
 
     static void OnCalculatedLevelChanged(On.RoR2.CharacterBody.orig_OnCalculatedLevelChanged orig, CharacterBody self, float oldLevel, float newLevel) {
       // At level 99 and below, every change is handled.
-      if (newLevel > 99f && MonsterStatHooks.UsesMonsterLevel(self)) {
+      if (newLevel > MonsterLevelHooks.VANILLA_MAX_LEVEL && MonsterStatHooks.UsesMonsterLevel(self)) {
         // A skipped change never reaches orig. The next change after the interval passes only its
         // own old and new levels.
         if (lastLevelUp.TryGetValue(self, out var at) && Time.time - at < MIN_INTERVAL) return;
@@ -33,7 +33,7 @@ namespace UncapMonsterLevel {
     // Warbanners from monster level ups past 99 are placed only when enabled.
     static void PlaceWarbanner(On.RoR2.Items.WardOnLevelManager.orig_OnCharacterLevelUp orig, CharacterBody characterBody) {
       // This checks the body's current level, not the level it just rose to.
-      if (!UncapMonsterLevel.warbannersPastLimit.Value && characterBody && characterBody.level > 99f && MonsterStatHooks.UsesMonsterLevel(characterBody)) return;
+      if (!UncapMonsterLevel.warbannersPastLimit.Value && characterBody && characterBody.level > MonsterLevelHooks.VANILLA_MAX_LEVEL && MonsterStatHooks.UsesMonsterLevel(characterBody)) return;
       orig(characterBody);
     }
   }
