@@ -20,7 +20,7 @@ namespace UncapMonsterLevel {
     public static double MaxLevel {
       get {
         var gameMax = UncapMonsterLevel.levelLimit.Value switch {
-          LevelLimit.Vanilla => (double) VANILLA_MAX_LEVEL,
+          LevelLimit.Vanilla => VANILLA_MAX_LEVEL,
           LevelLimit.GameLimit => MAX_LEVEL,
           _ => MAX_REAL_LEVEL,
         };
